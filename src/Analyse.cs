@@ -156,23 +156,24 @@ namespace PhProtocol
             write_time[j++] = (byte)'3';
             write_time[j++] = (byte)'W';
 
-            string ABC = DateTime.Now.Year.ToString();
+            DateTime now = DateTime.Now;
+            string ABC = now.Year.ToString();
 
             int XYZ = Int32.Parse(ABC);
             write_time[j++] = (byte)((UInt16)XYZ % 100);
 
-            ABC = DateTime.Now.Month.ToString();
+            ABC = now.Month.ToString();
 
             XYZ = Int32.Parse(ABC);
             write_time[j++] = (byte)((UInt16)XYZ % 100);
 
-            ABC = DateTime.Now.Day.ToString();
+            ABC = now.Day.ToString();
 
             XYZ = Int32.Parse(ABC);
             write_time[j++] = (byte)((UInt16)XYZ % 100);
             // Enum names do not depend on culture, so these labels always match; Monday is 1 and
             // Sunday is 7.
-            switch (DateTime.Now.DayOfWeek.ToString())
+            switch (now.DayOfWeek.ToString())
             {
                 case "Monday":
                     XYZ = 1;
@@ -198,17 +199,17 @@ namespace PhProtocol
             }
             write_time[j++] = (byte)((UInt16)XYZ % 100);
 
-            ABC = DateTime.Now.Hour.ToString();
+            ABC = now.Hour.ToString();
 
             XYZ = Int32.Parse(ABC);
             write_time[j++] = (byte)((UInt16)XYZ % 100);
 
-            ABC = DateTime.Now.Minute.ToString();
+            ABC = now.Minute.ToString();
 
             XYZ = Int32.Parse(ABC);
             write_time[j++] = (byte)((UInt16)XYZ % 100);
 
-            ABC = DateTime.Now.Second.ToString();
+            ABC = now.Second.ToString();
 
             XYZ = Int32.Parse(ABC);
             write_time[j++] = (byte)((UInt16)XYZ % 100);
