@@ -80,24 +80,24 @@ namespace PhProtocol
                             // Each reading is a big-endian signed 16-bit mantissa followed by a
                             // signed power of ten to divide by. 0x02 0xBC with 0x02 gives 700 /
                             // 10^2 = 7.00, and 0xFF 0x38 with 0x01 gives -200 / 10 = -20.0.
-                            UInt16 Ph_H = buffer[5];
-                            Ph_H <<= 8;
-                            Ph_H += buffer[6];
-                            Int16 Ph_L = (sbyte)buffer[7];
-                            Data.Ph_data = (float)((Int16)Ph_H / Math.Pow(10, (Int16)Ph_L));
+                            UInt16 mantissa = buffer[5];
+                            mantissa <<= 8;
+                            mantissa += buffer[6];
+                            Int16 exponent = (sbyte)buffer[7];
+                            Data.Ph_data = (float)((Int16)mantissa / Math.Pow(10, (Int16)exponent));
 
 
-                            Ph_H = buffer[8];
-                            Ph_H <<= 8;
-                            Ph_H += buffer[9];
-                            Ph_L = (sbyte)buffer[10];
-                            Data.mV_data = (float)((Int16)Ph_H / Math.Pow(10, (Int16)Ph_L));
+                            mantissa = buffer[8];
+                            mantissa <<= 8;
+                            mantissa += buffer[9];
+                            exponent = (sbyte)buffer[10];
+                            Data.mV_data = (float)((Int16)mantissa / Math.Pow(10, (Int16)exponent));
 
-                            Ph_H = buffer[11];
-                            Ph_H <<= 8;
-                            Ph_H += buffer[12];
-                            Ph_L = (sbyte)buffer[13];
-                            Data.Temp_data = (float)((Int16)Ph_H / Math.Pow(10, (Int16)Ph_L));
+                            mantissa = buffer[11];
+                            mantissa <<= 8;
+                            mantissa += buffer[12];
+                            exponent = (sbyte)buffer[13];
+                            Data.Temp_data = (float)((Int16)mantissa / Math.Pow(10, (Int16)exponent));
 
                             // Any code other than 0 or 1 leaves Temp_unit null.
                             switch (buffer[14])
@@ -131,10 +131,10 @@ namespace PhProtocol
 
                             // The checksum arrives low byte first at index 21. The Int16 may go
                             // negative, but the ushort cast keeps the bits.
-                            Ph_L = buffer[22];
-                            Ph_L <<= 8;
-                            Ph_L += buffer[21];
-                            Data.crc16 = (ushort)Ph_L;
+                            Int16 crc = buffer[22];
+                            crc <<= 8;
+                            crc += buffer[21];
+                            Data.crc16 = (ushort)crc;
                         }
 
                     }
