@@ -157,62 +157,40 @@ namespace PhProtocol
             write_time[j++] = (byte)'W';
 
             DateTime now = DateTime.Now;
-            string ABC = now.Year.ToString();
-
-            int XYZ = Int32.Parse(ABC);
-            write_time[j++] = (byte)((UInt16)XYZ % 100);
-
-            ABC = now.Month.ToString();
-
-            XYZ = Int32.Parse(ABC);
-            write_time[j++] = (byte)((UInt16)XYZ % 100);
-
-            ABC = now.Day.ToString();
-
-            XYZ = Int32.Parse(ABC);
-            write_time[j++] = (byte)((UInt16)XYZ % 100);
+            write_time[j++] = (byte)(now.Year % 100);
+            write_time[j++] = (byte)(now.Month % 100);
+            write_time[j++] = (byte)(now.Day % 100);
             // Enum names do not depend on culture, so these labels always match; Monday is 1 and
             // Sunday is 7.
+            int weekday = 0;
             switch (now.DayOfWeek.ToString())
             {
                 case "Monday":
-                    XYZ = 1;
+                    weekday = 1;
                     break;
                 case "Tuesday":
-                    XYZ = 2;
+                    weekday = 2;
                     break;
                 case "Wednesday":
-                    XYZ = 3;
+                    weekday = 3;
                     break;
                 case "Thursday":
-                    XYZ = 4;
+                    weekday = 4;
                     break;
                 case "Friday":
-                    XYZ = 5;
+                    weekday = 5;
                     break;
                 case "Saturday":
-                    XYZ = 6;
+                    weekday = 6;
                     break;
                 case "Sunday":
-                    XYZ = 7;
+                    weekday = 7;
                     break;
             }
-            write_time[j++] = (byte)((UInt16)XYZ % 100);
-
-            ABC = now.Hour.ToString();
-
-            XYZ = Int32.Parse(ABC);
-            write_time[j++] = (byte)((UInt16)XYZ % 100);
-
-            ABC = now.Minute.ToString();
-
-            XYZ = Int32.Parse(ABC);
-            write_time[j++] = (byte)((UInt16)XYZ % 100);
-
-            ABC = now.Second.ToString();
-
-            XYZ = Int32.Parse(ABC);
-            write_time[j++] = (byte)((UInt16)XYZ % 100);
+            write_time[j++] = (byte)(weekday % 100);
+            write_time[j++] = (byte)(now.Hour % 100);
+            write_time[j++] = (byte)(now.Minute % 100);
+            write_time[j++] = (byte)(now.Second % 100);
 
 
 
