@@ -38,23 +38,23 @@ namespace PhProtocol
         /// </summary>
         public static List<byte> ReadPoint()
         {
-            List<byte> initeDataList = new List<byte>();
+            List<byte> packet = new List<byte>();
 
             string realDataInquire = "C2R";
-            byte[] MeasuredDatagReqInfo = System.Text.Encoding.UTF8.GetBytes(realDataInquire);
+            byte[] command = System.Text.Encoding.UTF8.GetBytes(realDataInquire);
 
-            initeDataList.Add(0x00);
-            initeDataList.Add(MeasuredDatagReqInfo[0]);
-            initeDataList.Add(MeasuredDatagReqInfo[1]);
-            initeDataList.Add(MeasuredDatagReqInfo[2]);
+            packet.Add(0x00);
+            packet.Add(command[0]);
+            packet.Add(command[1]);
+            packet.Add(command[2]);
             // The checksum covers only the three command bytes.
-            UInt16 crc16 = Crc16.ComputeChecksum(MeasuredDatagReqInfo, 3);
-            initeDataList.Add((byte)(crc16 >> 8));
-            initeDataList.Add((byte)(crc16 & 0x00ff));
+            UInt16 crc16 = Crc16.ComputeChecksum(command, 3);
+            packet.Add((byte)(crc16 >> 8));
+            packet.Add((byte)(crc16 & 0x00ff));
             for (int i = 6; i < 65; i++)
-                initeDataList.Add(0x23);
+                packet.Add(0x23);
 
-            return initeDataList;
+            return packet;
         }
 
         /// <summary>
