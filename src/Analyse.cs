@@ -283,7 +283,7 @@ namespace PhProtocol
                 Int16 CRC_16 = getByte[0];
 
                 CRC_16 <<= 8;
-                CRC_16 += (Int16)getByte[1];
+                CRC_16 += getByte[1];
                 return (UInt16)CRC_16;
             }         
         }
